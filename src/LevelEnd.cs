@@ -120,7 +120,7 @@ public class LevelEnd : MonoBehaviour
 			nextButton.normalSprite = "btn_retry";
 
 			Dictionary<string, string> parameters = new Dictionary<string, string>();
-			parameters.Add(StatisticsManager.completed, true.ToString());
+			parameters.Add(StatisticsManager.completed, false.ToString());
 			StatisticsManager.endTimedEvent(StatisticsManager.startLevel, parameters);
 
 			// Coins are banked here only on a failed run. A completed run does not add them on

@@ -6,4 +6,5 @@ public enum Setting
     Ship = 0,
     Beach = 1,
     Cave = 2,
+    Normal = 3,
 }

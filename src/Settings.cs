@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Vectrosity;
 
 /// <summary>
 /// Restores sound preferences, picks the language, then loads the atlases for that language and

@@ -96,7 +96,7 @@ public class StartDelay : MonoBehaviour
         statisticParams.Add(StatisticsManager.missionId, MissionManager.Instance.Current.missionIndex.ToString());
         statisticParams.Add(StatisticsManager.difficulty, MissionManager.Instance.Current.missionDifficulty.ToString());
         statisticParams.Add(StatisticsManager.missionReplay, MissionManager.Instance.Current.IsMissionCompleted.ToString());
-        StatisticsManager.logEventWithParameters(StatisticsManager.startLevel, statisticParams, timedEvent: true);
+        StatisticsManager.logEventWithParameters(StatisticsManager.startLevel, statisticParams, isTimed: true);
 
         // Stops the countdown coroutine, including the one that just called StartPlay.
         Interrupt();
@@ -105,6 +105,7 @@ public class StartDelay : MonoBehaviour
 		ActiveBoosters.instance.ShowActiveBoosters();
         GameplayPanelsManager.instance.ShowGamePlay();
         GameAttribute.gameAttribute.isPlaying = true;
+        PushNotificationsManager.instance.updateStartTime();
         CameraFollow.instace.MoveToGamePlayView();
     }
 

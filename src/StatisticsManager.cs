@@ -100,6 +100,7 @@ public class StatisticsManager : MonoBehaviour
 		Dictionary<string,string> myParameter = new Dictionary<string,string>();
 		myParameter.Add(missionId, MissionManager.Instance.Current.missionIndex.ToString());
 		myParameter.Add(playerLevel, MissionManager.Instance.PlayerLevel.ToString());
+		myParameter.Add(itemType, type);
 		
 		StatisticsManager.logEventWithParameters (itemApplied, myParameter, false);
 	}

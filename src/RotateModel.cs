@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class RotateModel : MonoBehaviour
+{
+	public float rotationSpeed;
+
+	void Update()
+	{
+		transform.Rotate(Vector3.up, rotationSpeed);
+	}
+}
