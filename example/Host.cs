@@ -86,26 +86,29 @@ public static class Host
 		return text.ToString();
 	}
 
+	// Widgets faded out to nothing are not on screen; an object is listed when it or a child shows something.
 	static void Describe(Transform t, int depth, StringBuilder text)
 	{
-		if (!t.gameObject.activeInHierarchy || t.name.StartsWith("~"))
+		var rect = t.GetComponent<UIRect>();
+		if (!t.gameObject.activeInHierarchy || t.name.StartsWith("~") || rect != null && rect.alpha < 0.01f)
 			return;
 		var label = t.GetComponent<UILabel>();
 		var sprite = t.GetComponent<UISprite>();
 		var guiText = t.GetComponent<GUIText>();
-		var line = new StringBuilder(t.name);
+		var toggle = t.GetComponent<UIToggle>();
+		var line = new StringBuilder(new string(' ', depth * 2)).Append(t.name);
 		if (label != null && label.enabled && label.text != string.Empty)
 			line.Append(": \"" + label.text + "\"");
 		else if (guiText != null && guiText.text != string.Empty)
 			line.Append(": \"" + guiText.text + "\"");
 		if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName))
 			line.Append(" [" + sprite.spriteName + "]");
-		var toggle = t.GetComponent<UIToggle>();
 		if (toggle != null)
 			line.Append(toggle.value ? " (on)" : " (off)");
-		if (t.GetComponent<UIRect>() != null || guiText != null || t.GetComponent<UIButton>() != null)
-			text.Append(new string(' ', depth * 2)).Append(line).Append('\n');
+		var children = new StringBuilder();
 		foreach (Transform child in t)
-			Describe(child, depth + 1, text);
+			Describe(child, depth + 1, children);
+		if (rect != null || guiText != null || t.GetComponent<UIButton>() != null || children.Length > 0)
+			text.Append(line).Append('\n').Append(children);
 	}
 }
