@@ -314,14 +314,14 @@ public static class GamePlay
 	}
 
 	/// <summary>Rows from the near end of the floor; '.' empty, '0' a random decoration, letters are items.</summary>
-	static ItemPattern Pattern(int difficulty, string name, params string[] rows)
+	public static ItemPattern Pattern(int difficulty, string name, params string[] rows)
 	{
 		var pattern = new ItemPattern { difficulty = difficulty, name = name };
 		Fill(pattern.Lines, rows, false);
 		return pattern;
 	}
 
-	static TransitionPattern Transition(string name, params string[] rows)
+	public static TransitionPattern Transition(string name, params string[] rows)
 	{
 		var pattern = new TransitionPattern { name = name };
 		Fill(pattern.Lines, rows, true);

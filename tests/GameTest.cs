@@ -40,4 +40,12 @@ public abstract class GameTest : IDisposable
 	protected static void Wait(float seconds) { Engine.Run(seconds); }
 	protected static string Show() { return Host.Show(); }
 	protected static T Find<T>(string name) { return GameObject.Find(name).GetComponent<T>(); }
+
+	/// <summary>Runs frames until the condition holds, failing after the given game time.</summary>
+	protected static void WaitFor(Func<bool> condition, float seconds = 60)
+	{
+		for (float t = 0; t < seconds && !condition(); t += Engine.FrameTime)
+			Engine.Step();
+		Assert.True(condition());
+	}
 }
