@@ -36,6 +36,7 @@ namespace GameServer
 
         public int Start(int port)
         {
+            stopped = false;
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Task.Run(Accept);

@@ -164,7 +164,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Seedable random numbers with Unity's ranges: floats include max, ints exclude it.</summary>
+    /// <summary>Seedable random numbers: ints exclude max, as in Unity.</summary>
     public static class Random
     {
         private static System.Random random = new System.Random();
