@@ -20,16 +20,12 @@ namespace Prime31
     public static class GoogleIABManager
     {
         public static event Action billingSupportedEvent;
-        public static event Action<string> billingNotSupportedEvent;
         public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
-        public static event Action<string> queryInventoryFailedEvent;
         public static event Action<GooglePurchase> purchaseSucceededEvent;
         public static event Action<string> purchaseFailedEvent;
 
         internal static void BillingSupported() { billingSupportedEvent?.Invoke(); }
-        internal static void BillingNotSupported(string error) { billingNotSupportedEvent?.Invoke(error); }
         internal static void InventoryQueried(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus) { queryInventorySucceededEvent?.Invoke(purchases, skus); }
-        internal static void InventoryFailed(string error) { queryInventoryFailedEvent?.Invoke(error); }
         internal static void PurchaseSucceeded(GooglePurchase purchase) { purchaseSucceededEvent?.Invoke(purchase); }
         internal static void PurchaseFailed(string error) { purchaseFailedEvent?.Invoke(error); }
     }
