@@ -25,8 +25,6 @@ public class UIButtonScale : MonoBehaviour { }
 
 public class UIToggle : MonoBehaviour
 {
-    /// <summary>The toggle whose onChange is running.</summary>
-    public static UIToggle current;
     public int group;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     [SerializeField] bool mValue;
@@ -45,10 +43,7 @@ public class UIToggle : MonoBehaviour
                         foreach (var t in go.GetComponents<UIToggle>())
                             if (t != this && t.group == group && t.enabled) t.value = false;
             mValue = value;
-            var before = current;
-            current = this;
             EventDelegate.Execute(onChange);
-            current = before;
         }
     }
 

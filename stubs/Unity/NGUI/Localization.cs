@@ -10,8 +10,6 @@ public static class Localization
     static string[] mLanguages = new string[0];
     static string mLanguage;
 
-    public static string[] knownLanguages { get { return mLanguages; } }
-
     /// <summary>Setting a language of the loaded CSV selects it and sends OnLocalize to every active object;
     /// other names are ignored. Until one is set, the first column is used.</summary>
     public static string language

@@ -97,12 +97,9 @@ public abstract class UITweener : MonoBehaviour
     public float duration = 1f, delay;
     public bool ignoreTimeScale = true;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
-    public static UITweener current;
 
     float mFactor, mWait;
     bool mForward = true, mStarted;
-
-    public float tweenFactor { get { return mFactor; } }
 
     void OnEnable() { mStarted = false; }
 
@@ -118,9 +115,7 @@ public abstract class UITweener : MonoBehaviour
         OnUpdate(mFactor);
         if (!end) return;
         enabled = false;
-        current = this;
         EventDelegate.Execute(onFinished);
-        current = null;
     }
 
     protected abstract void OnUpdate(float factor);
