@@ -51,6 +51,7 @@ public class TitleTests : GameTest
 			Assert.True(SoundManager.IsMusicMuted());
 			Assert.False(SoundManager.IsSFXMuted());
 			Assert.Equal("Russian", Localization.language);
+			Assert.Equal("Войдите, чтобы увидеть друзей", Localization.Get("not_logged"));
 			Assert.Equal("Main_RU_SD", Find<UISprite>("Logo").atlas.replacement.name);
 			Tap("SettingsButton");
 			Assert.Contains("MusicToggle [icn_music] (off)", Show());
