@@ -23,6 +23,11 @@ public class Controller : MonoBehaviour
 	public float rollTime = 0.6f;
 	public float swipeLength = 50f;
 	public float bonusTime = 10f;
+	// Added to bonusTime for each level of the bonus's upgrade
+	public float upgradeTime = 2f;
+	// Used while the Jump and Sprint bonuses run
+	public float bonusJumpSpeed = 14f;
+	public float sprintSpeed = 16f;
 	// Milk spent on a continue
 	public int continuePrice = 1;
 	public GameObject magnet;
@@ -47,7 +52,8 @@ public class Controller : MonoBehaviour
 	private bool magicBoxTaken;
 	private bool finished;
 	private float deathPoint;
-	private int magnets;
+	private List<Item.TypeItem> bonuses = new List<Item.TypeItem>();
+	private bool started;
 
 	void Awake()
 	{
@@ -74,11 +80,17 @@ public class Controller : MonoBehaviour
 		if (!attribute.isPlaying || attribute.pause || attribute.life <= 0 || finished)
 			return;
 
+		if (!started)
+		{
+			started = true;
+			if (Boosters.IsActive(Boosters.Booster.START) || Boosters.IsActive(Boosters.Booster.SUPER_START))
+				StartCoroutine(RunBonus(Item.TypeItem.ItemSprint, Boosters.IsActive(Boosters.Booster.SUPER_START) ? 2 : 1));
+		}
 		if (!blockInput)
 			Action(CheckInput());
 
 		Vector3 position = transform.position;
-		position.z += speed * Time.deltaTime;
+		position.z += (bonuses.Contains(Item.TypeItem.ItemSprint) ? sprintSpeed : speed) * Time.deltaTime;
 		position.x = Mathf.MoveTowards(position.x, (lane - lanesCount / 2) * laneWidth, laneSpeed * Time.deltaTime);
 		verticalSpeed -= gravity * Time.deltaTime;
 		position.y += verticalSpeed * Time.deltaTime;
@@ -136,7 +148,7 @@ public class Controller : MonoBehaviour
 	public void Jump()
 	{
 		if (transform.position.y <= 0)
-			verticalSpeed = jumpSpeed;
+			verticalSpeed = bonuses.Contains(Item.TypeItem.ItemJump) ? bonusJumpSpeed : jumpSpeed;
 	}
 
 	// Rolls on the ground; in the air the cat drops first
@@ -177,7 +189,7 @@ public class Controller : MonoBehaviour
 		switch (item.typeItem)
 		{
 			case Item.TypeItem.Coin:
-				GameAttribute.gameAttribute.coin++;
+				GameAttribute.gameAttribute.coin += (bonuses.Contains(Item.TypeItem.ItemMultiply) ? 2 : 1) * (Boosters.IsActive(Boosters.Booster.DOUBLE_COINS) ? 2 : 1);
 				break;
 			case Item.TypeItem.MagicBox:
 				magicBoxTaken = true;
@@ -198,20 +210,23 @@ public class Controller : MonoBehaviour
 		PoolManagerHelper.Despawn(item.transform);
 	}
 
-	IEnumerator RunBonus(Item.TypeItem type)
+	IEnumerator RunBonus(Item.TypeItem type, int times = 1)
 	{
 		UIProgressBar bar = ProgressBars.instance.GetFreeProgressBar(type);
-		if (type == Item.TypeItem.ItemMagnet)
-			NGUITools.SetActive(magnet, ++magnets > 0);
-		for (float time = 0; time < bonusTime && bar != null && bar.gameObject.activeSelf; time += Time.deltaTime)
+		// The upgrade of the same name: ItemJump is JUMP
+		var upgrade = (Upgrades.Bonuses)System.Enum.Parse(typeof(Upgrades.Bonuses), type.ToString().Substring(4), true);
+		float length = times * (bonusTime + Upgrades.GetBonusLevel(upgrade) * upgradeTime);
+		bonuses.Add(type);
+		NGUITools.SetActive(magnet, bonuses.Contains(Item.TypeItem.ItemMagnet));
+		for (float time = 0; time < length && bar != null && bar.gameObject.activeSelf; time += Time.deltaTime)
 		{
-			bar.value = 1 - time / bonusTime;
+			bar.value = 1 - time / length;
 			yield return null;
 		}
 		if (bar != null)
 			ProgressBars.HideProgressBar(bar);
-		if (type == Item.TypeItem.ItemMagnet)
-			NGUITools.SetActive(magnet, --magnets > 0);
+		bonuses.Remove(type);
+		NGUITools.SetActive(magnet, bonuses.Contains(Item.TypeItem.ItemMagnet));
 	}
 
 	void Die()
@@ -219,7 +234,7 @@ public class Controller : MonoBehaviour
 		GameAttribute.gameAttribute.life = 0;
 		deathPoint = transform.position.z;
 		StopAllCoroutines();
-		magnets = 0;
+		bonuses.Clear();
 		NGUITools.SetActive(magnet, false);
 		ProgressBars.instance.HideAllProgressBars();
 		GameplayPanelsManager.instance.ShowBeforeLevelEnd();

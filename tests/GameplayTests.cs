@@ -234,6 +234,48 @@ public class GameplayTests : GameTest
 	}
 
 	[Fact]
+	public void UpgradesBonusesAndBoostersTakeEffectInTheRun()
+	{
+		CompleteMissions(1);
+		MoneyManager.instance.AddMoney(false, 500);
+		Tap("UpgradesButton");
+		Wait(0.5f);
+		Tap("JumpBuy");
+		Host.Execute("key escape");
+		Wait(1);
+		Tap("BoostsButton");
+		Wait(0.5f);
+		Tap("StartBuy");
+		Tap("DoubleCoinsBuy");
+		Host.Execute("key escape");
+		StartPlaying(1, ".....");
+		var cat = Controller.instace;
+		float z = Cat.position.z;
+		Wait(1);
+		Assert.Equal("icn_itemsprint", Find<UIProgressBar>("BonusBar1").transform.Find("Icon").GetComponent<UISprite>().spriteName);
+		Assert.Equal(cat.sprintSpeed, Cat.position.z - z, 0);
+
+		Spawn(1, 2);
+		Wait(0.5f);
+		Assert.Equal(2, Run.coin);
+		Spawn(12, 2);
+		Wait(0.5f);
+		Spawn(1, 2);
+		Wait(0.5f);
+		Assert.Equal(6, Run.coin);
+
+		Spawn(8, 2);
+		WaitFor(() => Shown("BonusBar3"));
+		float picked = Time.time;
+		float top = 0;
+		Host.Swipe("up");
+		WaitFor(() => (top = System.Math.Max(top, Cat.position.y)) > 0 && Cat.position.y == 0);
+		Assert.True(top > cat.jumpSpeed * cat.jumpSpeed / (2 * cat.gravity) + 1);
+		WaitFor(() => !Shown("BonusBar3"));
+		Assert.Equal(cat.bonusTime + cat.upgradeTime, Time.time - picked, 1);
+	}
+
+	[Fact]
 	public void PauseFreezesAndResumesOnRealTimeHomeBanksCoins()
 	{
 		CompleteMissions(1);
