@@ -42,7 +42,7 @@ public class AnchorToLabel : MonoBehaviour
 				rect.leftAnchor.Set(0, Label.printedSize.x + Offset);
 				break;
 			case NGUIText.Alignment.Right:
-				rect.rightAnchor.Set(0.5f, -Label.printedSize.x + Offset);
+				rect.rightAnchor.Set(1f, -Label.printedSize.x + Offset);
 				break;
 			// Other alignments leave the anchors untouched.
 			default:

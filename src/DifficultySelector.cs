@@ -11,6 +11,7 @@ public class DifficultySelector : MonoBehaviour
         Mission current = MissionManager.Instance.Current;
 
         Difficulty recentDifficulty = current.RecentDifficulty;
+        initFinished = true;
         // The stored choice is restored only for completed missions, before the change handlers
         // are attached.
         if (current.IsMissionCompleted)
@@ -21,8 +22,6 @@ public class DifficultySelector : MonoBehaviour
 
         foreach (var diff in difficulties)
             EventDelegate.Add(diff.onChange, setDifficulty);
-
-        initFinished = true;
     }
 
     void OnDestroy()

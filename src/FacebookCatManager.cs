@@ -108,6 +108,7 @@ public class FacebookCatManager : MonoBehaviour
     public void Logout()
     {
         FacebookAndroid.logout();
+        currentUser = null;
     }
 
     // Fills list with user avatar for missions that Top player has won
@@ -115,6 +116,7 @@ public class FacebookCatManager : MonoBehaviour
     {
         if (loggedIn)
         {
+            FacebookManager.sessionOpenedEvent -= GetMissionAvatars;
             System.Action OnComplete = () =>
             {
                 fbs.GetMapIds(BuildCommaSeparatedFriendsList(), ProcessMapIds,
@@ -558,7 +560,7 @@ public class FacebookCatManager : MonoBehaviour
             if (Debug.isDebugBuild) {
                 // in debug builds revoke permissions and log out
                 Facebook.instance.graphRequest("me/permissions", HTTPVerb.DELETE, (error, result) => { });
-                FacebookAndroid.logout();
+                Logout();
             }
             else {
                 Application.OpenURL("https://www.facebook.com/piratecatsaga");
@@ -568,6 +570,8 @@ public class FacebookCatManager : MonoBehaviour
             switch(source)
             {
                 case FacebookButonClickSource.Settings:
+                    FacebookManager.sessionOpenedEvent -= GetMissionAvatars;
+                    FacebookManager.sessionOpenedEvent -= SettingsPopup.instance.SetFacebookButtonVisibility;
                     FacebookManager.sessionOpenedEvent += GetMissionAvatars;
                     FacebookManager.sessionOpenedEvent += SettingsPopup.instance.SetFacebookButtonVisibility;
                     break;

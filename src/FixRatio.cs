@@ -3,13 +3,13 @@ using UnityEngine;
 public class FixRatio : MonoBehaviour {
 
 	/// <summary>
-	/// Ratio is taken once, from the screen size at construction.
+	/// Ratio is taken once, from the screen size at Start.
 	/// </summary>
-	private float ratio = (float)Screen.width / (float)Screen.height;
+	private float ratio;
 	
 	void Start () {
 		
-		
+		ratio = (float)Screen.width / (float)Screen.height;
 		Vector3 scale = gameObject.GetComponent<GUITexture>().transform.localScale;
 		// Example: 1136 x 640 gives a ratio of 1.775, so an x scale of 1 becomes about 0.563.
 		scale.x /= ratio;

@@ -1181,7 +1181,7 @@ public class FloorGenerator : MonoBehaviour
 	{
 		if (prize != null)
     	{
-			Destroy(gameObject);
+			Destroy(prize);
 		}
 		if (levelEnd != null)
 		{

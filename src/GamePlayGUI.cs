@@ -24,7 +24,7 @@ public class GamePlayGUI : MonoBehaviour {
 	}
 	
 	void Update(){
-		if(FloorGenerator.Instance.initComplete)
+		if(FloorGenerator.Instance != null && FloorGenerator.Instance.initComplete)
 		{
 			// The cast truncates, so 12.9 coins shows as 12.
 			coins.text = ((int)GameAttribute.gameAttribute.coin).ToString();

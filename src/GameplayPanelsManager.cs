@@ -234,7 +234,6 @@ public class GameplayPanelsManager : MonoBehaviour {
             var popupHide = new EventDelegate.Callback(delegate()
             {
                 NGUITools.SetActive(curPopup, false);
-                currentPopup = null;
                 if (toMain)
                 {
                     backgroundTweener.PlayReverse();

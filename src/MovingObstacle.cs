@@ -81,9 +81,7 @@ public class MovingObstacle : MonoBehaviour
 					{
 						animator.enabled = true;
 					}
-					// This uses animator.gameObject without the null check above, so a model with
-					// no animator fails here.
-					item.itemAudio = SoundManager.PlaySFX(animator.gameObject, item.sfxName);
+					item.itemAudio = SoundManager.PlaySFX(animator != null ? animator.gameObject : gameObject, item.sfxName);
 					if (SoundManager.IsSFXMuted())
 					{
 						item.itemAudio.Stop();

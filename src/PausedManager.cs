@@ -62,7 +62,7 @@ public class PausedManager : MonoBehaviour
         Time.timeScale = 1;
 
 		var statisticParams = new System.Collections.Generic.Dictionary<string, string>();
-		statisticParams.Add(StatisticsManager.completed, StatisticsManager.interrupted);
+		statisticParams.Add(StatisticsManager.completed, bool.FalseString);
 		statisticParams.Add(StatisticsManager.interrupted, bool.TrueString);
 		StatisticsManager.endTimedEvent(StatisticsManager.startLevel, statisticParams);
 		SoundManager.StopMusic(3);

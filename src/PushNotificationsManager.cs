@@ -26,6 +26,7 @@ public class PushNotificationsManager : MonoBehaviour
 		else if (instance != this)
 		{
 			Destroy(gameObject);
+			return;
 		}
 		PushNotificationsAndroid.InitPushwoosh();
 		registerForRemoteNotifcations();

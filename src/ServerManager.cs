@@ -56,7 +56,7 @@ public class ServerManager : MonoBehaviour {
 		if (www.error == null)
 		{
 			Util.Log(www.text);
-			JSONObject obj = new JSONObject(System.Text.RegularExpressions.Regex.Unescape(www.text));//JSON
+			JSONObject obj = new JSONObject(www.text);//JSON
 			// Server error
 			if(!obj.HasField("status") || !obj.HasField("message"))
 			{

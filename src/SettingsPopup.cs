@@ -19,6 +19,7 @@ public class SettingsPopup : MonoBehaviour
 	// The sign-in button shows while signed out
 	public void SetFacebookButtonVisibility()
 	{
+		FacebookManager.sessionOpenedEvent -= SetFacebookButtonVisibility;
 		NGUITools.SetActive(facebookButton, !FacebookCatManager.instance.loggedIn);
 	}
 }

@@ -125,15 +125,14 @@ public class TitlePanelsManager : MonoBehaviour
 			 EventDelegate.Callback onHidden = delegate()
 			{
 				NGUITools.SetActive(popup, false);
-				currentPopup = null;
-				if (toMain) backgroundTweener.PlayReverse();
+				if (toMain && currentPopup == null) backgroundTweener.PlayReverse();
 			};
 			 
 			TweenAlpha tween = GetOrAddTweener(popup);
 			// Both callbacks are one-shot, so they do not pile up on the reused tweener. onHidden
-			// is added first and runs before OnComplete.
+			// is added first and runs before OnComplete, which a popup opened meanwhile skips.
 			EventDelegate.Add(tween.onFinished, onHidden, true);
-			EventDelegate.Add(tween.onFinished, OnComplete, true);
+			EventDelegate.Add(tween.onFinished, delegate() { if (currentPopup == null) OnComplete(); }, true);
 			tween.PlayReverse();
 			// After PlayReverse, the reset puts the tween at its reverse start (alpha 1), so the
 			// fade always starts fully shown.

@@ -131,8 +131,10 @@ public class GameplayTests : GameTest
 	{
 		CompleteMissions(2);
 		Boosters.AddBoosters(Boosters.Booster.START, 1);
+		MissionManager.Instance.missions[1].RecentDifficulty = Difficulty.Normal;
 		StartMission(1);
 		Open("StartLabel");
+		Assert.Equal(Difficulty.Normal, MissionManager.Instance.Current.missionDifficulty);
 		Assert.True(Shown("DifficultyEasy"));
 		Tap("DifficultyHard");
 		Assert.Equal(Difficulty.Hard, MissionManager.Instance.Current.RecentDifficulty);
@@ -301,7 +303,7 @@ public class GameplayTests : GameTest
 		Tap("HomeButton");
 		WaitFor(() => Application.loadedLevelName == "TitleScene");
 		Assert.Equal(coins + 1, MoneyManager.GetSavedCoin());
-		Assert.Contains("endTimedEvent startLevel {completed=interrupted, interrupted=True}", Log);
+		Assert.Contains("endTimedEvent startLevel {completed=False, interrupted=True}", Log);
 		Assert.Equal(1, Time.timeScale);
 	}
 

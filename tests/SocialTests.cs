@@ -128,9 +128,6 @@ public class SocialTests : GameTest
 		Wait(0.5f);
 		Tap("FacebookButton");
 		Wait(1);
-		// The game never takes these two off the sign-in event (see the report)
-		FacebookManager.sessionOpenedEvent -= FacebookCatManager.instance.GetMissionAvatars;
-		FacebookManager.sessionOpenedEvent -= SettingsPopup.instance.SetFacebookButtonVisibility;
 		Assert.False(Shown("FacebookButton"));
 		Assert.Contains("AvatarFrame3 [avatar_frame]", Show());
 		Assert.DoesNotContain("AvatarFrame1 [avatar_frame]", Show());

@@ -79,6 +79,17 @@ public class TitleTests : GameTest
 			Assert.DoesNotContain(content, Show());
 			Assert.Contains("SettingsButton", Show());
 		}
+		// A popup opened while the last one fades out stays open and is what escape closes.
+		Tap("BoostsButton");
+		Wait(0.5f);
+		Host.Execute("key escape");
+		Tap("CoinsPlus");
+		Wait(0.5f);
+		Assert.Contains("Coin_0", Show());
+		Assert.DoesNotContain("SettingsButton", Show());
+		Host.Execute("key escape");
+		Wait(0.5f);
+		Assert.DoesNotContain("Coin_0", Show());
 	}
 
 	[Fact]
